@@ -3,7 +3,6 @@ using System.IO;
 using System.Runtime.Serialization;
 using FluentNHibernate.Conventions;
 using OwsCore.Tools.Extensions.Logging.Contracts;
-using OwsCore.Resources.Contracts;
 using System.Runtime.Serialization.Formatters.Binary;
 
 namespace SIDIIN.Business

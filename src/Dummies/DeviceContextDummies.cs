@@ -6,7 +6,6 @@ using Evvovik.Sidexis.Business.Common.Contracts.Import;
 using Evvovik.Sidexis.Business.Common.Contracts.MediaFrame;
 using Evvovik.Sidexis.Business.Common.Contracts.Reporting;
 using Evvovik.Sidexis.Business.Common.Contracts.Workflow;
-using Evvovik.Sidexis.Presentation.Common.Contracts.BusyIndicator;
 using OwsCore.Business.MediaManagement.Contracts.Viewset;
 using OwsCore.Shell.Widgets.Contracts;
 

@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
-using OwsCore.Presentation.Common.Contracts;
 using Evvovik.Sidexis.Business.Common.Contracts.Traybar;
 using Evvovik.Sidexis.Presentation.Common.Contracts.Traybar;
 
