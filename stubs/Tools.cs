@@ -155,7 +155,7 @@ namespace OwsCore.Tools
     {
         public static string Title
         {
-            get { return (Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).GetName().Name; }
+            get { return Assembly.GetEntryAssembly().GetName().Name; }
         }
     }
 }
