@@ -50,6 +50,22 @@ namespace Evvovik.Business.Import
             });
         }
 
+        /// <summary>
+        /// Calls the registered handlers, in their order, with the info of a finished import.
+        /// </summary>
+        public void NotifyImportFinished(ImportInfo importInfo)
+        {
+            Action<ImportInfo>[] handlers;
+            lock (_handlers)
+            {
+                handlers = _handlers.ToArray();
+            }
+            foreach (var handler in handlers)
+            {
+                handler(importInfo);
+            }
+        }
+
         private class Registration : IDisposable
         {
             private readonly Action _unregister;

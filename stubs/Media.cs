@@ -1,6 +1,7 @@
 // Plain stand-in for the host platform's media management. Rendering and image processing hand
 // their input back unchanged; only the raster exporter really encodes, with WPF's TIFF or BMP
-// encoder.
+// encoder. The media that the stand-in devices acquire (a blank raster image, a volume) are kept
+// in memory.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -188,31 +189,167 @@ namespace OwsCore.Business.MediaManagement.Contracts
 namespace OwsCore.Business.MediaManagement
 {
     /// <summary>
-    /// The stand-in has no media store: media only exist as the trees a device hands over, so a
-    /// lookup by guid finds nothing and a tree is already loaded.
+    /// Keeps the media that the stand-in devices store, each with its order, in memory in one
+    /// store that all instances share. A stored tree is whole, so loading hands it back.
     /// </summary>
     public class MediaManager : IMediaManager, IMediaSummaryGateway
     {
+        private static readonly Dictionary<Guid, StoredMedium> StoredMedia = new Dictionary<Guid, StoredMedium>();
+
+        public void Store(IMediaBaseModel medium, Guid orderGuid)
+        {
+            StoredMedia[medium.Guid] = new StoredMedium { Guid = medium.Guid, OrderGuid = orderGuid, Medium = medium };
+        }
+
         public IMediaBaseModel LoadTree(IMediaBaseModel model)
         {
             return model;
         }
 
+        /// <summary>
+        /// The stored medium of that guid if it is a T, else default.
+        /// </summary>
         public T GetMediaModel<T>(Guid mediaGuid)
         {
-            return default(T);
+            StoredMedium stored;
+            return StoredMedia.TryGetValue(mediaGuid, out stored) && stored.Medium is T medium ? medium : default(T);
         }
 
+        /// <summary>
+        /// The summaries of the stored media among the given guids; unknown guids are left out.
+        /// </summary>
         public IMediaSummarySet GetSummarySet(IEnumerable<Guid> media)
         {
-            return new SummarySet();
+            return new SummarySet { Summaries = media.Where(StoredMedia.ContainsKey).Select(guid => StoredMedia[guid]).ToList() };
+        }
+
+        private class StoredMedium : IMediaSummary
+        {
+            public Guid Guid { get; set; }
+            public Guid? OrderGuid { get; set; }
+            public IMediaBaseModel Medium { get; set; }
         }
 
         private class SummarySet : IMediaSummarySet
         {
-            public IEnumerable<IMediaSummary> Summaries
+            public IEnumerable<IMediaSummary> Summaries { get; set; }
+        }
+    }
+
+    /// <summary>
+    /// Plain stand-in medium of an order, as the stand-in devices acquire it: its acquisition info
+    /// holds no details and it has no children unless a subclass gives it some.
+    /// </summary>
+    public abstract class StandInMediaModel : IMediaBaseModel
+    {
+        protected StandInMediaModel(IMediaBaseDescriptorModel descriptor)
+        {
+            Guid = Guid.NewGuid();
+            MediaDescriptor = descriptor;
+            AcquisitionInfo = new AcquisitionInfoWithoutDetails();
+            Children = Enumerable.Empty<IMediaBaseModel>();
+        }
+
+        public Guid Guid { get; private set; }
+        public abstract IMediaBaseModelRoot RootNode { get; }
+        public IEnumerable<IMediaBaseModel> Children { get; protected set; }
+        public IAcquisitionInfo AcquisitionInfo { get; private set; }
+        public IMediaBaseDescriptorModel MediaDescriptor { get; private set; }
+
+        private class AcquisitionInfoWithoutDetails : IAcquisitionInfo
+        {
+            public IMediaFrameConfiguration MediaFrameConfiguration
             {
-                get { return Enumerable.Empty<IMediaSummary>(); }
+                get { return null; }
+            }
+
+            public IGeneralAcquisitionInfo General
+            {
+                get { return null; }
+            }
+        }
+    }
+
+    /// <summary>
+    /// A blank raster image that is its own root: zeroed Gray16 pixels, not rotated.
+    /// </summary>
+    public class BlankRasterImageModel : StandInMediaModel, IRasterImageModel, IMediaBaseModelRoot, IRasterImageSourceInstance
+    {
+        public BlankRasterImageModel(IMediaBaseDescriptorModel descriptor, int pixelWidth, int pixelHeight) : base(descriptor)
+        {
+            RasterImage = new BlankRasterImage(pixelWidth, pixelHeight);
+        }
+
+        public override IMediaBaseModelRoot RootNode
+        {
+            get { return this; }
+        }
+
+        public int Rotation
+        {
+            get { return 0; }
+        }
+
+        public IRasterImage RasterImage { get; private set; }
+
+        public IRasterImageSourceInstance GetDefaultSourceInstance()
+        {
+            return this;
+        }
+
+        private class BlankRasterImage : IRasterImage, IRasterImageHeader
+        {
+            public BlankRasterImage(int pixelWidth, int pixelHeight)
+            {
+                PixelWidth = pixelWidth;
+                PixelHeight = pixelHeight;
+                PixelData = new byte[pixelWidth * pixelHeight * Format.BitsPerPixel / 8];
+            }
+
+            public IRasterImageHeader Header
+            {
+                get { return this; }
+            }
+
+            public byte[] PixelData { get; private set; }
+
+            public PixelFormat Format
+            {
+                get { return PixelFormats.Gray16; }
+            }
+
+            public int PixelWidth { get; private set; }
+            public int PixelHeight { get; private set; }
+        }
+    }
+
+    /// <summary>
+    /// An acquired volume: a root whose one child is the volume.
+    /// </summary>
+    public class VolumeMediaModel : StandInMediaModel, IMediaBaseModelRoot
+    {
+        public VolumeMediaModel(IMediaBaseDescriptorModel descriptor) : base(descriptor)
+        {
+            Children = new IMediaBaseModel[] { new VolumeModel(this, descriptor) };
+        }
+
+        public override IMediaBaseModelRoot RootNode
+        {
+            get { return this; }
+        }
+
+        private class VolumeModel : StandInMediaModel, IVolumeModel
+        {
+            private readonly IMediaBaseModelRoot _root;
+
+            public VolumeModel(IMediaBaseModelRoot root, IMediaBaseDescriptorModel descriptor) : base(descriptor)
+            {
+                _root = root;
+            }
+
+            public override IMediaBaseModelRoot RootNode
+            {
+                get { return _root; }
             }
         }
     }
