@@ -47,6 +47,8 @@ namespace SIDIIN
             catch (Exception ex)
             {
                 Logger.Error($"SidiinProxy error. Exception was '{ex.Message}'.");
+
+                Environment.ExitCode = 1;
             }
             finally
             {
@@ -71,11 +73,16 @@ namespace SIDIIN
 
                 return true;
             }
+            catch (AbandonedMutexException)
+            {
+                // The previous owner ended without releasing the mutex; the wait still acquired it.
+                return true;
+            }
             catch (Exception ex)
             {
                 Logger.Warn($"Error during proxy double start detection. Exception was '{ex.Message}'.");
 
-                // Any failure in the check is treated as a double start, so the launcher refuses
+                // Any other failure in the check is treated as a double start, so the launcher refuses
                 // to run rather than risk two copies.
                 return false;
             }
@@ -95,6 +102,11 @@ namespace SIDIIN
             }
 
             string option = optionsManager.GetOption("sidexispath", string.Empty);
+
+            if (string.IsNullOrEmpty(option))
+            {
+                throw new Exception("PrepareSidiinProcessStartInfo failed, because option 'sidexispath' is not set");
+            }
 
             ProcessStartInfo processStartInfo = new ProcessStartInfo();
 
@@ -132,18 +144,21 @@ namespace SIDIIN
         /// </summary>
         private static void ConnectAndWaitForShutdownSignal()
         {
+            NamedPipeClientStream namedPipeClientStream = null;
+
             try
             {
                 int connectionTimeoutInMilliseconds = GetConnectionTimeoutInMilliseconds();
 
                 Logger.Info("Connecting to SIDIIN pipe server...");
 
-                NamedPipeClientStream namedPipeClientStream = new NamedPipeClientStream(
+                // Identification lets the server tell who connected but not act as that user.
+                namedPipeClientStream = new NamedPipeClientStream(
                                                         ".", // local machine
                                                         "sidiinpipe",
                                                         PipeDirection.InOut,
                                                         PipeOptions.None,
-                                                        TokenImpersonationLevel.Impersonation
+                                                        TokenImpersonationLevel.Identification
                                                       );
 
                 // A value of zero means no timeout, so Connect blocks until a server appears.
@@ -185,6 +200,10 @@ namespace SIDIIN
             catch (TimeoutException)
             {
                 Logger.Warn("A timeout was reached while waiting for SIDIIN pipe server connection.");
+            }
+            finally
+            {
+                namedPipeClientStream?.Dispose();
             }
         }
 
