@@ -78,13 +78,15 @@ namespace SIDIIN.Business
 
         /// <summary>
         /// Also runs before Start, when no context exists. Removing a handler that was never added
-        /// has no effect.
+        /// has no effect. An import registration that still exists is disposed.
         /// </summary>
         public void Stop()
         {
             if (_currentAcquisitionContext != null)
                 _currentAcquisitionContext.Dispose();
             _device.PropertyChanged -= DeviceModelOnPropertyChanged;
+            _importFinishedHandle?.Dispose();
+            _importFinishedHandle = null;
         }
 
         private void Back()
@@ -98,8 +100,8 @@ namespace SIDIIN.Business
 
         /// <summary>
         /// The import registration exists exactly while the device is Acquiring: it is created on
-        /// entering that state and disposed on leaving it. Any property change also re-evaluates
-        /// whether Back is enabled.
+        /// entering that state and disposed on leaving it or on Stop. Any property change also
+        /// re-evaluates whether Back is enabled.
         /// </summary>
         private void DeviceModelOnPropertyChanged(object sender, PropertyChangedEventArgs propertyChangedEventArgs)
         {

@@ -664,6 +664,7 @@ namespace SIDIIN.Business
                 thread.SetApartmentState(ApartmentState.STA);
                 thread.Start();
                 evt.WaitOne();
+                evt.Dispose();
 
                 if (threadException != null)
                 {

@@ -17,7 +17,7 @@ namespace SIDIIN.Business
         /// </summary>
         public const string PIPE_NAME = "sidiinpipe";
 
-        private NamedPipeServerStream _pipeServer;
+        private volatile NamedPipeServerStream _pipeServer;
         private readonly ILogger _logger;
 
         public SidiinPipeServer()
@@ -35,17 +35,25 @@ namespace SIDIIN.Business
 
         public void WriteMessageToClient()
         {
-            if (!_pipeServer.IsConnected)
+            if (_pipeServer == null || !_pipeServer.IsConnected)
             {
                 _logger.Warn("Sidiin Proxy Pipeserver (still) not connected");
                 return;
             }
 
             var writer = new StreamWriter(_pipeServer);
-            writer.WriteLine(ReadyMessage);
-            // Disposing the writer also closes the pipe stream and ends the connection, so a fresh
-            // server is started for the next client.
-            writer.Dispose();
+            try
+            {
+                writer.WriteLine(ReadyMessage);
+                // Disposing the writer also closes the pipe stream and ends the connection, so a
+                // fresh server is started for the next client.
+                writer.Dispose();
+            }
+            catch (IOException ex)
+            {
+                _logger.Error("Exception while communication with sidiin proxy :" + ex.Message);
+                _pipeServer.Dispose();
+            }
             var serverThread = new Thread(ServerThread);
             serverThread.Start();
         }
