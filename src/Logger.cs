@@ -16,41 +16,29 @@ namespace SIDIIN
 
         public Logger(string loggerName)
         {
-            string text = "Evvovik\\Log\\Sidexis4";
+            _pathToLogFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Evvovik\\Log\\Sidexis4");
 
-            string text2 = $"{loggerName}.log";
-
-            _pathToLogFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), text);
-
-            _filePathLogFile = Path.Combine(_pathToLogFolder, text2);
+            _filePathLogFile = Path.Combine(_pathToLogFolder, $"{loggerName}.log");
         }
 
         public void Info(string message)
         {
-            string message2 = "[Info ] " + message;
-
-            Log(message2);
+            Log("[Info ] " + message);
         }
 
         public void Error(string message)
         {
-            string message2 = "[Error] " + message;
-
-            Log(message2);
+            Log("[Error] " + message);
         }
 
         public void Warn(string message)
         {
-            string message2 = "[Warn ] " + message;
-
-            Log(message2);
+            Log("[Warn ] " + message);
         }
 
         public void Debug(string message)
         {
-            string message2 = "[Debug] " + message;
-
-            Log(message2);
+            Log("[Debug] " + message);
         }
 
         /// <summary>
@@ -63,9 +51,7 @@ namespace SIDIIN
             {
                 EnsureLogFileExists();
 
-                string stime = $"{DateTime.Now:yyyy-MM-dd HH:mm:ss,fff} ";
-
-                File.AppendAllText(_filePathLogFile, stime + message + Environment.NewLine);
+                File.AppendAllText(_filePathLogFile, $"{DateTime.Now:yyyy-MM-dd HH:mm:ss,fff} {message}{Environment.NewLine}");
             }
             catch
             {

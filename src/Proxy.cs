@@ -101,16 +101,16 @@ namespace SIDIIN
                 throw new Exception("PrepareSidiinProcessStartInfo failed, because optMan == null");
             }
 
-            string option = optionsManager.GetOption("sidexispath", string.Empty);
+            string sidexisPath = optionsManager.GetOption("sidexispath", string.Empty);
 
-            if (string.IsNullOrEmpty(option))
+            if (string.IsNullOrEmpty(sidexisPath))
             {
                 throw new Exception("PrepareSidiinProcessStartInfo failed, because option 'sidexispath' is not set");
             }
 
             ProcessStartInfo processStartInfo = new ProcessStartInfo();
 
-            processStartInfo.FileName = Path.GetFullPath(Path.Combine(option, "..\\SidiinServer.exe"));
+            processStartInfo.FileName = Path.GetFullPath(Path.Combine(sidexisPath, "..\\SidiinServer.exe"));
 
             // With no arguments, Arguments stays empty and becomes " /proxycall" below.
             for (int i = 0; i < args.Length; i++)
@@ -121,7 +121,7 @@ namespace SIDIIN
                 }
                 else
                 {
-                    processStartInfo.Arguments = processStartInfo.Arguments + " " + CorrectArgument(args[i]);
+                    processStartInfo.Arguments += " " + CorrectArgument(args[i]);
                 }
             }
 
@@ -213,31 +213,31 @@ namespace SIDIIN
         /// </summary>
         private static int GetConnectionTimeoutInMilliseconds()
         {
-            int num = 300;
+            int timeoutInSeconds = 300;
 
             try
             {
-                num = int.Parse(ConfigurationManager.AppSettings["ConnectionTimeoutInSeconds"]);
+                timeoutInSeconds = int.Parse(ConfigurationManager.AppSettings["ConnectionTimeoutInSeconds"]);
 
-                if (num < 0)
+                if (timeoutInSeconds < 0)
                 {
-                    num = 0;
+                    timeoutInSeconds = 0;
                 }
             }
             catch
             {
             }
 
-            if (num > 0)
+            if (timeoutInSeconds > 0)
             {
-                Logger.Info($"Using a connection timeout of '{num}' seconds.");
+                Logger.Info($"Using a connection timeout of '{timeoutInSeconds}' seconds.");
             }
             else
             {
                 Logger.Info("Connection timeout is disabled.");
             }
 
-            return num * 1000;
+            return timeoutInSeconds * 1000;
         }
 
         /// <summary>
@@ -247,19 +247,19 @@ namespace SIDIIN
         /// </summary>
         private static string CorrectArgument(string argument)
         {
-            string text = argument;
+            string correctedArgument = argument;
 
             if (argument.StartsWith("/"))
             {
-                string[] array = argument.Split(new string[1] { "=" }, StringSplitOptions.None);
+                string[] nameAndValue = argument.Split(new[] { "=" }, StringSplitOptions.None);
 
-                if (array.Length == 2)
+                if (nameAndValue.Length == 2)
                 {
-                    text = array[0] + "=\"" + array[1] + "\"";
+                    correctedArgument = nameAndValue[0] + "=\"" + nameAndValue[1] + "\"";
                 }
             }
 
-            return text;
+            return correctedArgument;
         }
 
         /// <summary>
@@ -270,9 +270,7 @@ namespace SIDIIN
         {
             try
             {
-                string typename = "SIDEXISNG.OptionsManager";
-
-                Type typeFromProgID = Type.GetTypeFromProgID(typename);
+                Type typeFromProgID = Type.GetTypeFromProgID("SIDEXISNG.OptionsManager");
 
                 if (typeFromProgID == null)
                 {
