@@ -104,8 +104,7 @@ namespace SIDIIN.Business
                 if (!File.Exists(sidiinPathFile))
                     return null;
 
-                var commandLineArgsFromClient = (string[])ConvertByteArrayToObject(File.ReadAllBytes(sidiinPathFile));
-                return commandLineArgsFromClient;
+                return (string[])ConvertByteArrayToObject(File.ReadAllBytes(sidiinPathFile));
             }
             catch (Exception exception)
             {
@@ -118,7 +117,7 @@ namespace SIDIIN.Business
         {
             var formatter = new BinaryFormatter();
             formatter.Binder = new StringArrayOnlyBinder();
-            System.IO.Stream ms = new System.IO.MemoryStream(ba);
+            Stream ms = new MemoryStream(ba);
             return formatter.Deserialize(ms);
         }
 

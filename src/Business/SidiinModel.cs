@@ -120,7 +120,7 @@ namespace SIDIIN.Business
             // On failure the process ends with exit code 1 before the pipe server is created.
             if (!SetupPatientAndOrder())
             {
-                _logger.Error(("[SidiinModel] SetupPatientAndOrder returned with an error."));
+                _logger.Error("[SidiinModel] SetupPatientAndOrder returned with an error.");
                 App.EndSidiinApplication(1);
                 return;
             }
@@ -232,9 +232,9 @@ namespace SIDIIN.Business
                         _currentAcquisitionController.Stop();
                     }
                 }
-                catch (Exception exception2)
+                catch (Exception stopException)
                 {
-                    _logger.Error("Could not stop the acquisition controller in the error case.", exception2);
+                    _logger.Error("Could not stop the acquisition controller in the error case.", stopException);
                 }
                 _currentAcquisitionController = null;
                 _viewConductor.ShowViewForModelType<ExposureViewModel>();
@@ -258,21 +258,21 @@ namespace SIDIIN.Business
                 var rootModel = media.Select(it => it.Item1.RootNode).Distinct().Single();
                 // A volume anywhere in the tree takes precedence. Only without one is a plain
                 // raster acquisition looked for. A null result is reported as error 99.
-                var volume = ((IMediaBaseModel)rootModel).GetSelfAndAllChildrenModels().FirstOrDefault(it => it is IVolumeModel);
+                var acquisition = rootModel.GetSelfAndAllChildrenModels().FirstOrDefault(it => it is IVolumeModel);
 
-                if (volume == null)
+                if (acquisition == null)
                 {
-                    volume = TryFindXRayRasterImageAcquisition(rootModel);
+                    acquisition = TryFindXRayRasterImageAcquisition(rootModel);
                 }
 
-                OnAcquisitionCompleted(volume);
+                OnAcquisitionCompleted(acquisition);
             });
         }
 
-        private void OnOrderStateChanged(OrderEventData obj)
+        private void OnOrderStateChanged(OrderEventData orderEventData)
         {
             // Events for other orders, or arriving before an order exists, are ignored.
-            if (_currentOrder == null || _currentOrder.Guid != obj.OrderGuid)
+            if (_currentOrder == null || _currentOrder.Guid != orderEventData.OrderGuid)
             {
                 return;
             }
@@ -393,20 +393,19 @@ namespace SIDIIN.Business
         {
             _logger.Info(string.Format("[LogAcquisitionTypeAndRegio] Type:  '{0}'", _sidiinConfig.Info_Type));
             _logger.Info(string.Format("[LogAcquisitionTypeAndRegio] Regio: '{0}'", _sidiinConfig.Info_Regio));
-            var deviceModels = _existingDeviceModels;
-            if (!deviceModels.Any())
+            if (!_existingDeviceModels.Any())
             {
-                _logger.Warn(("[TryToAcquire] Couldn't find a suitable device. SIDIIN will hide now."));
+                _logger.Warn("[TryToAcquire] Couldn't find a suitable device. SIDIIN will hide now.");
                 _sidiinOutput.WriteNoDeviceAvailableToSidiinOut();
                 CloseProxyAndMinimizeWindow();
                 return;
             }
-            if (deviceModels.Count() == 1)
+            if (_existingDeviceModels.Count == 1)
             {
 
                 _logger.Info("[TryToAcquire] One suitable device was found. Acquisition will start without showing SIDIIN UI.");
 
-                DoScan(deviceModels.Single());
+                DoScan(_existingDeviceModels.Single());
                 return;
             }
 
@@ -530,17 +529,17 @@ namespace SIDIIN.Business
         /// <summary>
         /// Writes the static file 'SIDIIN.out'.
         /// </summary>
-        private void WriteToSidiinOutFile(IMediaBaseModel rasterImageModel, string errorMessage, string errorNumber)
+        private void WriteToSidiinOutFile(IMediaBaseModel mediaBaseModel, string errorMessage, string errorNumber)
         {
             // Config_FileFormat is appended to the guid with no separator added. Without media the
             // path is empty.
-            _sidiinOutput.Config_ImageDataPathFile = rasterImageModel == null
+            _sidiinOutput.Config_ImageDataPathFile = mediaBaseModel == null
                 ? String.Empty
                 : Path.Combine(_sidiinConfig.Config_ImageDataPath,
-                    rasterImageModel.Guid + _sidiinConfig.Config_FileFormat);
+                    mediaBaseModel.Guid + _sidiinConfig.Config_FileFormat);
             _sidiinOutput.Config_fAutoPostProcessed = _sidiinConfig.Config_fDoAutoPostProc;
-            _sidiinOutput.Patient_LastName = (_sidiinConfig.Patient_LastName);
-            _sidiinOutput.Patient_FirstName = (_sidiinConfig.Patient_FirstName);
+            _sidiinOutput.Patient_LastName = _sidiinConfig.Patient_LastName;
+            _sidiinOutput.Patient_FirstName = _sidiinConfig.Patient_FirstName;
             // A birthdate of 7 March 1980 is written as "19800307". A missing one is written as an
             // empty string.
             _sidiinOutput.Patient_Birthdate = _sidiinConfig.Patient_Birthdate.HasValue
@@ -551,11 +550,11 @@ namespace SIDIIN.Business
             // only when it is null.
             _sidiinOutput.Info_Doc = _sidiinOutput.Info_Doc ?? _sidiinConfig.Info_Doc;
             _sidiinOutput.Info_TubeVoltage = 0;
-            var general = rasterImageModel != null && rasterImageModel.AcquisitionInfo != null
-                ? rasterImageModel.AcquisitionInfo.General
+            var general = mediaBaseModel != null && mediaBaseModel.AcquisitionInfo != null
+                ? mediaBaseModel.AcquisitionInfo.General
                 : null;
-            var classicTakeType = rasterImageModel != null && rasterImageModel.MediaDescriptor != null
-                ? rasterImageModel.MediaDescriptor.ClassicTakeType
+            var classicTakeType = mediaBaseModel != null && mediaBaseModel.MediaDescriptor != null
+                ? mediaBaseModel.MediaDescriptor.ClassicTakeType
                 : null;
             // Values from the acquisition info take precedence. Otherwise Regio and Type are
             // derived from the descriptor's classic take type, and empty is used if there is none.
@@ -585,7 +584,7 @@ namespace SIDIIN.Business
 
         private ExportableImage ExportRasterImage(IRasterImageModel rasterImageModel, string formatPostfix, bool demoMode, IMediaFrameConfiguration mediaFrameConfiguration)
         {
-            var exporter = (_importerExporterLocator.GetExporter(formatPostfix) as IRasterImageFileExporter);
+            var exporter = _importerExporterLocator.GetExporter(formatPostfix) as IRasterImageFileExporter;
             var rasterImage = rasterImageModel.GetDefaultSourceInstance().RasterImage;
 
             LRMarkerProcessor lrMarkerProcessor = null;

@@ -107,8 +107,7 @@ namespace SIDIIN.Business
             using (var sidiinFile = new StreamWriter(_sidiinInfo.SidiinOutFilePath))
             {
                 sidiinFile.WriteLine("[Info]");
-                // The interpolation writes the bare number 19.
-                sidiinFile.WriteLine($"ErrorNr={19}");
+                sidiinFile.WriteLine("ErrorNr=19");
                 sidiinFile.WriteLine($"ErrorMsg={Resources.Error_19}");
                 sidiinFile.WriteLine("DebugInfo=Exception occurred during acquisition: Acquire()");
             }
@@ -119,7 +118,7 @@ namespace SIDIIN.Business
             using (var sidiinFile = new StreamWriter(_sidiinInfo.SidiinOutFilePath))
             {
                 sidiinFile.WriteLine("[Info]");
-                sidiinFile.WriteLine($"ErrorNr={99}");
+                sidiinFile.WriteLine("ErrorNr=99");
                 sidiinFile.WriteLine($"ErrorMsg={Resources.Error_99}");
                 sidiinFile.WriteLine("DebugInfo=Unhandled Exception occurred during acquisition. See sidiin.log for further information");
             }

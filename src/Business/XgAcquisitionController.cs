@@ -4,7 +4,6 @@ using OwsCore.Tools.Order;
 using OwsCore.Business.DeviceManagement.Contracts;
 using OwsCore.Business.PatientManagement.Contracts;
 using Evvovik.Sidexis.Business.Common.Contracts.Import;
-using IDeviceModel = OwsCore.Business.DeviceManagement.Contracts.IDeviceModelEx;
 
 
 
