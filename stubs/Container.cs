@@ -116,9 +116,9 @@ namespace OwsCore.Tools.Extensions.Container.Extensions
 {
     public static class OwsContainerFluentExtensions
     {
-        public static void Fluent(this IOwsContainer container, Action<OwsCore.Tools.Extensions.Container.IOwsFluentRegistrar> registrations)
+        public static void Fluent(this IOwsContainer container, Action<IOwsFluentRegistrar> registrations)
         {
-            registrations((OwsCore.Tools.Extensions.Container.IOwsFluentRegistrar)container);
+            registrations((IOwsFluentRegistrar)container);
         }
     }
 }
